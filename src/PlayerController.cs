@@ -143,6 +143,12 @@ public class PlayerController : MonoBehaviour
                 PlayerP2PNet.instance.GameP2PScoreUpdated(mScore);
             }
         }
+        // In a level of single-player mode, reaching the target wins the run.
+        if (gameMode == 0 && world > 0 && mScore >= levelTarget)
+        {
+            gameOverType = 1;
+            StartCoroutine(GameOver());
+        }
     }
   
     public void GameGetLevelData()
@@ -157,6 +163,7 @@ public class PlayerController : MonoBehaviour
         {
             level = 1;
         }
+        levelTarget = level * 5;
         levelSeeds = string.Format("world: {0}, level {1}, packId {2} ", world, level, GlobalGameHelper.luckyHash);
     }
 

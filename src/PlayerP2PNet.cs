@@ -62,6 +62,7 @@ public class PlayerP2PNet : MonoBehaviour
 			}
 		});
 		p2pPortInput.text = P2PGetPort().ToString();
+		privateGameUserName.text = PlayerPrefs.GetString (privateGameUserNameSaveKey);
 
 		privateGameUserName.onEndEdit.AddListener (delegate(string mText) {
 			if (Social.localUser.authenticated) {
