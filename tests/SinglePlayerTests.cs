@@ -69,16 +69,22 @@ public class SinglePlayerTests
         Assert.Equal(1, Play.Main.gameIsPrepared);
     }
 
-    [Fact]
-    public void ContinueClearsNearbyBlocksAndTheNextTapResumes()
+    // Two characters unlocked; the launches and coins saved as given.
+    static void LoseRunWithScoreFive(int playTimes, int coins)
     {
         Play.NewData();
-        PlayerPrefs.SetInt("PlayTimes", 5);
-        PlayerPrefs.SetInt("Coins", GlobalGameHelper.coinUnit());
+        PlayerPrefs.SetInt("PlayTimes", playTimes);
+        PlayerPrefs.SetInt("Coins", coins);
         PlayerPrefs.SetString("StickUnlocked", ",0,1,");
         Play.Scene();
         Play.Player.GameStart();
         Play.LoseRun(5);
+    }
+
+    [Fact]
+    public void ContinueClearsNearbyBlocksAndTheNextTapResumes()
+    {
+        LoseRunWithScoreFive(5, GlobalGameHelper.coinUnit());
         Play.Seconds(1.1f);
         Assert.Equal(2, Play.Main.gameIsPrepared);
 
@@ -97,13 +103,7 @@ public class SinglePlayerTests
     [InlineData(5, 0)]
     public void NoContinueWithoutEnoughLaunchesOrCoins(int playTimes, int coins)
     {
-        Play.NewData();
-        PlayerPrefs.SetInt("PlayTimes", playTimes);
-        PlayerPrefs.SetInt("Coins", coins);
-        PlayerPrefs.SetString("StickUnlocked", ",0,1,");
-        Play.Scene();
-        Play.Player.GameStart();
-        Play.LoseRun(5);
+        LoseRunWithScoreFive(playTimes, coins);
         Play.Seconds(1.6f);
         Assert.Equal(1, Play.Main.gameIsPrepared);
     }
