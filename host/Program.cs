@@ -30,7 +30,8 @@ public static class Program
             Q(p2p.privateGameCreateRoomPlayerText.text), Q(p2p.privateGameJoinRoomIDText.text), Q(p2p.privateGameInfoText.text));
     }
 
-    static void Type(InputField field, string text)
+    // Types into an input field and ends the edit.
+    public static void Type(InputField field, string text)
     {
         field.text = text;
         field.onEndEdit.Invoke(text);

@@ -23,9 +23,9 @@ namespace UnityEngine
             GameObject clone = CloneTree(source, map);
             clone.name = source.name + "(Clone)";
             // References that lead inside the cloned hierarchy point at the clones.
-            foreach (Object copy in map.Values.ToList())
+            foreach (Component copy in map.Values.OfType<Component>())
             {
-                for (Type t = copy.GetType(); copy is Component && t != typeof(Component); t = t.BaseType)
+                for (Type t = copy.GetType(); t != typeof(Component); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {

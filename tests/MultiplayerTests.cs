@@ -17,24 +17,18 @@ public class MultiplayerTests
         return home;
     }
 
-    static void Type(UnityEngine.UI.InputField field, string text)
-    {
-        field.text = text;
-        field.onEndEdit.Invoke(text);
-    }
-
     [Fact]
     public void TypedPortIsSavedAndTheSocketRebindsOnIt()
     {
         Scene();
         int port = Play.FreePort();
-        Type(P2P.p2pPortInput, port.ToString());
+        Program.Type(P2P.p2pPortInput, port.ToString());
         Play.Frames(1);
         Assert.Equal(port, PlayerPrefs.GetInt("P2PPort"));
         using Socket other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         Assert.Throws<SocketException>(() => other.Bind(new IPEndPoint(IPAddress.Loopback, port)));
 
-        Type(P2P.p2pPortInput, "0");
+        Program.Type(P2P.p2pPortInput, "0");
         Assert.Equal("Port Must Unique and != 0, like: " + Net.scoketPort, MainController.instance.popMsgText.text);
     }
 
@@ -42,7 +36,7 @@ public class MultiplayerTests
     public void UserNameIsSavedSentOnRequestAndShownInTheList()
     {
         string home = Scene();
-        Type(P2P.privateGameUserName, "Ann");
+        Program.Type(P2P.privateGameUserName, "Ann");
         using Peer peer = new Peer();
         Net.GameAddClient(peer.Ip);
         peer.Send("004");
@@ -87,7 +81,7 @@ public class MultiplayerTests
     public void PrivateRoomHostStartsTogetherAndWinsWhenTheOthersAreOut()
     {
         Scene();
-        Type(P2P.privateGameUserName, "Ann");
+        Program.Type(P2P.privateGameUserName, "Ann");
         Net.GameCreateRoom();
         string self = "127.0.0.1," + P2P.P2PGetPort();
         Assert.Equal(self, P2P.privateGameCreateRoomIDText.text);

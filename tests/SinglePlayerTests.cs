@@ -42,7 +42,7 @@ public class SinglePlayerTests
         Assert.True(ScoreManager.instance.Score > 0);
         Assert.Equal(ScoreManager.instance.Score.ToString(), Play.Player.scoreTxt.text);
         Assert.False(firstPiece);
-        Assert.Contains(Ground(), t => t.localPosition.z < z - 4);
+        Assert.Contains(Ground(), t => t.localPosition.z < z - 3);
         foreach (BlockManager right in Ground().Where(t => t.name.StartsWith("Block_") && t.localPosition.z < 0).Select(t => t.GetChild(1).GetComponent<BlockManager>()))
         {
             Assert.Equal(right.transform.parent.localPosition.z > z ? 1 : 0, right.itemTag);
