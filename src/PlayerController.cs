@@ -508,6 +508,7 @@ public class PlayerController : MonoBehaviour
 
                 if (Mathf.Abs(tempPos.z - stickObject.transform.localPosition.z) < 2f)
                 {
+                    tempBlockManger.transform.SetParent(null);
                     Destroy(tempBlockManger.gameObject);
                     blockMangerList.Remove(tempBlockManger);
                     // The pair's parent is destroyed once both block children are gone.

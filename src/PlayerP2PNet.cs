@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Net;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using Honeti;
@@ -80,7 +81,7 @@ public class PlayerP2PNet : MonoBehaviour
 
 		if (gamePlayerPosTimer <= 0f) {
 			if (gameStatus == 1f && MainController.instance.gameIsRunning == 1 && PlayerController.instance.stickObject) {
-				string ps = string.Format("{0}_{1}_{2}_", PlayerController.instance.stickObject.transform.localPosition.x, 
+				string ps = string.Format(CultureInfo.InvariantCulture, "{0}_{1}_{2}_", PlayerController.instance.stickObject.transform.localPosition.x, 
 					                       PlayerController.instance.stickObject.transform.localPosition.y,
 					                       PlayerController.instance.stickObject.transform.localPosition.z);
 				LuckyP2PNet.instance.SocketSend ("120" + ps);
@@ -207,15 +208,15 @@ public class PlayerP2PNet : MonoBehaviour
 			yield break;
 		} else if (mDataType == "001") {
 			if (LuckyP2PNet.instance.clientSelfId == 0) {
-				LuckyP2PNet.instance.SocketSend ("002" + mData + "," + string.Format ("{0:F5}", gameWillStartTime - Time.time), mClientId);
+				LuckyP2PNet.instance.SocketSend ("002" + mData + "," + string.Format (CultureInfo.InvariantCulture, "{0:F5}", gameWillStartTime - Time.time), mClientId);
 			}
 			yield break;
 		} else if (mDataType == "002") {
 			if (LuckyP2PNet.instance.clientSelfId != 0) {
 				if (gameWillStartTimeChecked == 0f) {
 					string[] mdgs = mData.Split (',');
-					float mTimeSender = float.Parse (mdgs [0]);
-					float mTimeOffset = float.Parse (mdgs [1]);
+					float mTimeSender = float.Parse (mdgs [0], CultureInfo.InvariantCulture);
+					float mTimeOffset = float.Parse (mdgs [1], CultureInfo.InvariantCulture);
 					mTimeOffset -= (Time.time - mTimeSender)/2f;
 
 					if (gameStatus > 2f) {
@@ -330,7 +331,7 @@ public class PlayerP2PNet : MonoBehaviour
 			} else {
 				string[] tPos = mData.Split ('_');
 				if (tPos.Length >= 3) {
-					Vector3 mTPos = new Vector3 (float.Parse (tPos [0]), 1f, float.Parse (tPos [2]));
+					Vector3 mTPos = new Vector3 (float.Parse (tPos [0], CultureInfo.InvariantCulture), 1f, float.Parse (tPos [2], CultureInfo.InvariantCulture));
 					if (LuckyP2PNet.instance.gameMatchType == 0) {
 						gamePlayerPos = mTPos;
 					}
@@ -350,6 +351,11 @@ public class PlayerP2PNet : MonoBehaviour
 				if (gameStatus > 8f) {
 					string mGameMatchOneHash = string.Empty;
 					if (mData == "A") {
+						if (LuckyP2PNet.instance.clientSelfId == 0) {
+							// Both asked at once: the second player makes the hash, so ask it again.
+							LuckyP2PNet.instance.SocketSend ("190A", mClientId);
+							yield break;
+						}
 						mGameMatchOneHash = UnityEngine.Random.Range (0, 987654321).ToString ();
 						LuckyP2PNet.instance.SocketSend ("190" + mGameMatchOneHash, mClientId);
 					} else {
@@ -575,7 +581,7 @@ public class PlayerP2PNet : MonoBehaviour
 			DOTween.To (delegate(float mPercent) { }, 0f, 1f, 0.6f * iTM + 0.2f)
 				.OnComplete(() => {
 					if (gameWillStartTimeChecked == 0f) {
-						LuckyP2PNet.instance.SocketSend ("001" + string.Format ("{0:F5}", Time.time), 0);
+						LuckyP2PNet.instance.SocketSend ("001" + string.Format (CultureInfo.InvariantCulture, "{0:F5}", Time.time), 0);
 					}
 				}).SetUpdate(UpdateType.Fixed);
 		}

@@ -53,12 +53,16 @@ public class MultiplayerTests
     public void PublicMatchStartsOnTheAgreedHashAndTheOneBehindLoses()
     {
         Scene();
+        Play.CommaCulture();
         using Peer server = new Peer();
         using Peer peer = new Peer();
         Net.matchServerPort = server.port;
         P2P.PublicFindGame();
         Assert.Equal("find", server.Expect("find"));
         server.Send("match127.0.0.1," + P2P.P2PGetPort() + "|" + peer.Ip);
+        peer.Expect("190A");
+        // The other asked at the same time: the first player asks again and takes the other's hash.
+        peer.Send("190A");
         peer.Expect("190A");
         peer.Send("19012345");
         peer.Expect("100");
@@ -69,18 +73,20 @@ public class MultiplayerTests
         peer.Send("1200_1_-2_");
         peer.Expect("101");
         peer.Send("1003");
-        peer.Send("1200_1_-2_");
-        Play.Until(() => Net.clientInfos[1].stickObject && Net.clientInfos[1].stickObject.transform.localPosition.z == -2f);
+        peer.Send("1200_1_-2.5_");
+        Play.Until(() => Net.clientInfos[1].stickObject && Net.clientInfos[1].stickObject.transform.localPosition.z == -2.5f);
         peer.Send("1109");
         Assert.Equal("0980", peer.Expect("098"));
         Assert.Equal("9", P2P.gamePlayerScoreText.text);
         Assert.Equal("FAILED", P2P.gameOverText.text);
+        Assert.DoesNotContain(peer.received, m => m.StartsWith("120") && m.Contains(','));
     }
 
     [Fact]
     public void PrivateRoomHostStartsTogetherAndWinsWhenTheOthersAreOut()
     {
         Scene();
+        Play.CommaCulture();
         Program.Type(P2P.privateGameUserName, "Ann");
         Net.GameCreateRoom();
         string self = "127.0.0.1," + P2P.P2PGetPort();
@@ -96,7 +102,7 @@ public class MultiplayerTests
         peer.Expect("100");
         Assert.DoesNotContain(peer.received, m => m.StartsWith("011"));
         peer.Send("0011.00000");
-        Assert.StartsWith("0021.00000,", peer.Expect("002"));
+        Assert.Matches(@"^0021\.00000,[0-9.]+$", peer.Expect("002"));
         Play.Until(() => PlayerP2PNet.gameStatus == 1f);
         peer.Send("1102");
         Play.Until(() => P2P.privateGameInfoText.text.StartsWith("#Bob (2)\n#Ann ("));
@@ -125,7 +131,8 @@ public class MultiplayerTests
         Assert.Equal(2, Net.clientSelfId);
 
         host.Send("2005");
-        host.Expect("001");
+        Play.CommaCulture();
+        host.Send("002" + host.Expect("001").Substring(3) + ",1.00000");
         Assert.Equal("5", Play.Player.gameMode0Hash);
         Play.Until(() => PlayerP2PNet.gameStatus == 1f);
         host.Send("1109");

@@ -1,5 +1,6 @@
 // Runs MainScene as the start program does, each scene in a data folder of its own.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -26,8 +27,18 @@ public static class Play
     public static void Scene()
     {
         PlayerP2PNet.gameStatus = 0f;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         MainScene.Build();
         Frames(1);
+    }
+
+    // A device that writes one and a half as 1,5 (and a thousand as 1.000).
+    public static void CommaCulture()
+    {
+        CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        culture.NumberFormat.NumberDecimalSeparator = ",";
+        culture.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = culture;
     }
 
     public static void Frames(int count)
