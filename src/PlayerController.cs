@@ -226,7 +226,7 @@ public class PlayerController : MonoBehaviour
     private GameObject GameDrawOneStick()
     {
         GameObject stick = Instantiate(stickPrefab);
-        GameObject stickBody = Instantiate(Resources.Load<GameObject>("Stick/Prefab/Butterfly_" + string.Format("{0:D1}", (stickNowId + 1)))) as GameObject;
+        GameObject stickBody = Instantiate(Resources.Load<GameObject>("Stick/Prefab/Butterfly_" + string.Format("{0:D1}", (stickNowId + 1))));
         stickBody.transform.SetParent(stick.transform.GetChild(0), false);
         stick.transform.SetParent(groundParent.transform, false);
         stickObject = stick;
@@ -265,7 +265,7 @@ public class PlayerController : MonoBehaviour
             // instead of Random. That way both players build the same track. The remainder taken
             // modulo 0x2710 and divided by 0x2710 gives a fraction in [0, 1), so up to 0.5 is
             // added.
-            groundX += ((float)(GlobalHelper.RandomXXHashGetCode(tempHash + " Width ") % 0x2710) /0x2710f) * 0.5f;
+            groundX += ((GlobalHelper.RandomXXHashGetCode(tempHash + " Width ") % 0x2710) /0x2710f) * 0.5f;
         }
         else
         {
@@ -308,7 +308,7 @@ public class PlayerController : MonoBehaviour
             {
                 // The shared hash sets the pair speed in [0.5, 1.5), matching the Random range
                 // used in single-player mode.
-                blockActionSpeed = ((float)(GlobalHelper.RandomXXHashGetCode(tempHash + " Speed ") % 0x2710) / 0x2710f) + 0.5f;
+                blockActionSpeed = ((GlobalHelper.RandomXXHashGetCode(tempHash + " Speed ") % 0x2710) / 0x2710f) + 0.5f;
             }
             blockManagerLeft.itemActionSpeed = blockActionSpeed;
             blockManagerRight.itemActionSpeed = blockActionSpeed;
@@ -584,7 +584,7 @@ public class PlayerController : MonoBehaviour
         // The instance is re-registered if a destroyed duplicate cleared it.
         if (!instance) { instance = this; }
 
-        if (!MainController.instance || SceneManager.GetActiveScene().name.ToString()!= "MainScene")
+        if (!MainController.instance || SceneManager.GetActiveScene().name!= "MainScene")
         {
             return;
         }

@@ -268,13 +268,8 @@ public class PlayerP2PNet : MonoBehaviour
 								LuckyP2PNet.instance.GameAddClient (infos [giLI]);
 							} else {
 								PlayerP2PNetGameClientInfo gameClientInfo = LuckyP2PNet.instance.clientInfos [tmpClientSelfId];
-								IPEndPoint tmpIPEndPoint;
-								EndPoint tmpEndPoint;
 								if (gameClientInfo.clientIp != infos [giLI]) {
-									tmpIPEndPoint = new IPEndPoint (IPAddress.Parse (mdgs [0]), int.Parse (mdgs[1]));
-									tmpEndPoint = LuckyP2PNet.instance.clientList [tmpClientSelfId];
-									LuckyP2PNet.instance.clientList [tmpClientSelfId] = tmpIPEndPoint;
-									tmpEndPoint = null;
+									LuckyP2PNet.instance.clientList [tmpClientSelfId] = new IPEndPoint (IPAddress.Parse (mdgs [0]), int.Parse (mdgs[1]));
 									gameClientInfo.clientId = tmpClientSelfId;
 									gameClientInfo.clientIp = infos [giLI];
 									gameClientInfo.userName = "#";
@@ -302,11 +297,11 @@ public class PlayerP2PNet : MonoBehaviour
 				if (mStickId < 0 || mStickId > 56) {
 					mStickId = 0;
 				}
-				GameObject itemParent = Instantiate (PlayerController.instance.stickPrefab) as GameObject;
+				GameObject itemParent = Instantiate (PlayerController.instance.stickPrefab);
 				Destroy (itemParent.GetComponent<Rigidbody> ());
 				Destroy (itemParent.GetComponent<BoxCollider> ());
 
-				GameObject item = Instantiate (Resources.Load<GameObject> ("Stick/Prefab/Butterfly_" + string.Format ("{0:D1}", mStickId + 1)))as GameObject;
+				GameObject item = Instantiate (Resources.Load<GameObject> ("Stick/Prefab/Butterfly_" + string.Format ("{0:D1}", mStickId + 1)));
 
 				item.transform.SetParent (itemParent.transform.GetChild (0), false);
 				itemParent.transform.SetParent (PlayerController.instance.groundParent.transform, false);
@@ -613,7 +608,7 @@ public class PlayerP2PNet : MonoBehaviour
 					if (tStep == 1) {
 						LuckyP2PNet.instance.GameGetRoomInfo ();
 					} else {
-						LuckyP2PNet.instance.SocketSend ("200" + PlayerController.instance.gameMode0Hash.ToString());
+						LuckyP2PNet.instance.SocketSend ("200" + PlayerController.instance.gameMode0Hash);
 					}
 				}).SetUpdate(UpdateType.Fixed);
 		}
@@ -685,7 +680,7 @@ public class PlayerP2PNet : MonoBehaviour
 				gameOverText.transform.localScale = new Vector3 (0f, 0f);
 				gameOverText.transform.DOScale (1f, 0.5f).SetEase(Ease.OutBounce);
 
-				ParticleSystem winParticle = Instantiate (Resources.Load<ParticleSystem> ("Prefabs/WinnerEffect")) as ParticleSystem;
+				ParticleSystem winParticle = Instantiate (Resources.Load<ParticleSystem> ("Prefabs/WinnerEffect"));
 				winParticle.transform.SetParent(PlayerController.instance.groundParent.transform, false);
 				winParticle.transform.localPosition = PlayerController.instance.stickObject.transform.localPosition;
 				winParticle.Play ();
