@@ -263,9 +263,9 @@ public class PlayerController : MonoBehaviour
         {
             // In two-player mode the extra width comes from a hash of the mode hash and the map id
             // instead of Random. That way both players build the same track. The remainder taken
-            // modulo 0x2710 and divided by 0x2710 gives a fraction in [0, 1), so up to 0.5 is
+            // modulo 10000 and divided by 10000 gives a fraction in [0, 1), so up to 0.5 is
             // added.
-            groundX += ((GlobalHelper.RandomXXHashGetCode(tempHash + " Width ") % 0x2710) /0x2710f) * 0.5f;
+            groundX += ((GlobalHelper.RandomXXHashGetCode(tempHash + " Width ") % 10000) /10000f) * 0.5f;
         }
         else
         {
@@ -308,7 +308,7 @@ public class PlayerController : MonoBehaviour
             {
                 // The shared hash sets the pair speed in [0.5, 1.5), matching the Random range
                 // used in single-player mode.
-                blockActionSpeed = ((GlobalHelper.RandomXXHashGetCode(tempHash + " Speed ") % 0x2710) / 0x2710f) + 0.5f;
+                blockActionSpeed = ((GlobalHelper.RandomXXHashGetCode(tempHash + " Speed ") % 10000) / 10000f) + 0.5f;
             }
             blockManagerLeft.itemActionSpeed = blockActionSpeed;
             blockManagerRight.itemActionSpeed = blockActionSpeed;
