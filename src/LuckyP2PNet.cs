@@ -120,8 +120,8 @@ public class LuckyP2PNet : MonoBehaviour
 
 	// CLIENTS
 	public void GameAddClient (string mClientIp) {
-		string[] mdgs = mClientIp.Split (',');
-		clientList.Add (new IPEndPoint (IPAddress.Parse (mdgs [0]), int.Parse (mdgs [1])));
+		string[] mDataParts = mClientIp.Split (',');
+		clientList.Add (new IPEndPoint (IPAddress.Parse (mDataParts [0]), int.Parse (mDataParts [1])));
 		PlayerP2PNetGameClientInfo gameClientInfo = new PlayerP2PNetGameClientInfo ();
 		gameClientInfo.clientId = clientInfos.Count;
 		gameClientInfo.clientIp = mClientIp;
@@ -146,9 +146,9 @@ public class LuckyP2PNet : MonoBehaviour
 		}
 	}
 	public void GameAddClientUserNameByID (int mClientId, string mData) {
-		string[] mdgs = mData.Split (',');
-		clientInfos [mClientId].userNameType = int.Parse (mdgs [0]);
-		clientInfos [mClientId].userName = mdgs [1];
+		string[] mDataParts = mData.Split (',');
+		clientInfos [mClientId].userNameType = int.Parse (mDataParts [0]);
+		clientInfos [mClientId].userName = mDataParts [1];
 		GameRoomPlayerUpdate ();
 	}
 	void GameRoomPlayerUpdate () {

@@ -272,10 +272,10 @@ public class PlayerController : MonoBehaviour
             groundX = UnityEngine.Random.Range(groundX, groundX + 0.5f);
         }
 
-        GameObject plantObject = Instantiate(planetPrefab);
-        plantObject.transform.SetParent(groundParent.transform, false);
-        plantObject.transform.localPosition = new Vector3(0, -0.025f, gameDrawLastZ - groundX / 2.0f);
-        plantObject.transform.localScale = new Vector3(1.5f, 0.05f, groundX);
+        GameObject planetObject = Instantiate(planetPrefab);
+        planetObject.transform.SetParent(groundParent.transform, false);
+        planetObject.transform.localPosition = new Vector3(0, -0.025f, gameDrawLastZ - groundX / 2.0f);
+        planetObject.transform.localScale = new Vector3(1.5f, 0.05f, groundX);
 
         // Before a run starts, a segment whose centre is within its own width of the origin gets
         // no blocks. This keeps the start area clear.
@@ -710,15 +710,15 @@ public class PlayerController : MonoBehaviour
                         float deleteLimit = gameCameraMain.transform.position.z + 6 + gameDrawMaxZ;
                         for (int i = 0; i < groundParent.transform.childCount; i++)
                         {
-                            Transform tempD = groundParent.transform.GetChild(i);
-                            if (tempD.localPosition.z > deleteLimit)
+                            Transform tempChild = groundParent.transform.GetChild(i);
+                            if (tempChild.localPosition.z > deleteLimit)
                             {
-                                if (tempD.name.StartsWith("Block_") && tempD.childCount > 1)
+                                if (tempChild.name.StartsWith("Block_") && tempChild.childCount > 1)
                                 {
-                                    blockMangerList.Remove(tempD.GetChild(0).GetComponent<BlockManager>());
-                                    blockMangerList.Remove(tempD.GetChild(1).GetComponent<BlockManager>());
+                                    blockMangerList.Remove(tempChild.GetChild(0).GetComponent<BlockManager>());
+                                    blockMangerList.Remove(tempChild.GetChild(1).GetComponent<BlockManager>());
                                 }
-                                Destroy(tempD.gameObject);
+                                Destroy(tempChild.gameObject);
                             }
                         }
 

@@ -110,17 +110,17 @@ public class PlayerP2PNet : MonoBehaviour
 
 		if (gameClientMsgList.Count > 0) {
 			if (gameClientMsgList.Count == gameClientMsgClientList.Count) {
-				for (int giLI = 0; giLI < gameClientMsgList.Count; giLI ++) {
+				for (int i = 0; i < gameClientMsgList.Count; i ++) {
 					if (!instance || !LuckyP2PNet.instance) {
 						break;
 					}
-					if (giLI >= gameClientMsgList.Count) {
+					if (i >= gameClientMsgList.Count) {
 						break;
 					}
-					if (giLI >= gameClientMsgClientList.Count) {
+					if (i >= gameClientMsgClientList.Count) {
 						break;
 					}
-					StartCoroutine (GameClientMsgParse (gameClientMsgList [giLI], gameClientMsgClientList [giLI]));
+					StartCoroutine (GameClientMsgParse (gameClientMsgList [i], gameClientMsgClientList [i]));
 				}
 				GameClientMsgClear ();
 				gameClientMsgListError = 0;
@@ -167,12 +167,12 @@ public class PlayerP2PNet : MonoBehaviour
 			if (mData.IndexOf (',') > -1) {
 				if (mClientId < LuckyP2PNet.instance.clientInfos.Count) {
 					LuckyP2PNet.instance.GameAddClientUserNameByID (mClientId, mData);
-					string[] mdgs = mData.Split (',');
-					LuckyP2PNet.instance.clientInfos [mClientId].userNameType = int.Parse (mdgs [0]);
-					if (mdgs [1] == null) {
-						mdgs [1] = string.Empty;
+					string[] mDataParts = mData.Split (',');
+					LuckyP2PNet.instance.clientInfos [mClientId].userNameType = int.Parse (mDataParts [0]);
+					if (mDataParts [1] == null) {
+						mDataParts [1] = string.Empty;
 					}
-					LuckyP2PNet.instance.clientInfos [mClientId].userName = mdgs [1];
+					LuckyP2PNet.instance.clientInfos [mClientId].userName = mDataParts [1];
 				}
 			}
 		}
@@ -214,9 +214,9 @@ public class PlayerP2PNet : MonoBehaviour
 		} else if (mDataType == "002") {
 			if (LuckyP2PNet.instance.clientSelfId != 0) {
 				if (gameWillStartTimeChecked == 0f) {
-					string[] mdgs = mData.Split (',');
-					float mTimeSender = float.Parse (mdgs [0], CultureInfo.InvariantCulture);
-					float mTimeOffset = float.Parse (mdgs [1], CultureInfo.InvariantCulture);
+					string[] mDataParts = mData.Split (',');
+					float mTimeSender = float.Parse (mDataParts [0], CultureInfo.InvariantCulture);
+					float mTimeOffset = float.Parse (mDataParts [1], CultureInfo.InvariantCulture);
 					mTimeOffset -= (Time.time - mTimeSender)/2f;
 
 					if (gameStatus > 2f) {
@@ -254,37 +254,37 @@ public class PlayerP2PNet : MonoBehaviour
 			if (LuckyP2PNet.instance.privateGameIsHost == false) {
 				if (LuckyP2PNet.instance.gameMatchType == 1 && PlayerController.instance.gameMode == 1) {
 					string[] infos = mData.Split ('|');
-					int tmpClientSelfId = 0;
-					for (int giLI = 0; giLI < infos.Length; giLI ++) {
-						if (infos [giLI].IndexOf (',') > -1) {
-							string[] mdgs = infos [giLI].Split (',');
-							if (mdgs.Length > 2) {
-								if (mdgs [2] == "1") {
-									LuckyP2PNet.instance.clientSelfId = tmpClientSelfId;
-									infos [giLI] = mdgs [0] + "," + mdgs [1];
+					int tmpClientId = 0;
+					for (int i = 0; i < infos.Length; i ++) {
+						if (infos [i].IndexOf (',') > -1) {
+							string[] mDataParts = infos [i].Split (',');
+							if (mDataParts.Length > 2) {
+								if (mDataParts [2] == "1") {
+									LuckyP2PNet.instance.clientSelfId = tmpClientId;
+									infos [i] = mDataParts [0] + "," + mDataParts [1];
 								}
 							}
-							if (LuckyP2PNet.instance.clientInfos.Count <= tmpClientSelfId) {
-								LuckyP2PNet.instance.GameAddClient (infos [giLI]);
+							if (LuckyP2PNet.instance.clientInfos.Count <= tmpClientId) {
+								LuckyP2PNet.instance.GameAddClient (infos [i]);
 							} else {
-								PlayerP2PNetGameClientInfo gameClientInfo = LuckyP2PNet.instance.clientInfos [tmpClientSelfId];
-								if (gameClientInfo.clientIp != infos [giLI]) {
-									LuckyP2PNet.instance.clientList [tmpClientSelfId] = new IPEndPoint (IPAddress.Parse (mdgs [0]), int.Parse (mdgs[1]));
-									gameClientInfo.clientId = tmpClientSelfId;
-									gameClientInfo.clientIp = infos [giLI];
+								PlayerP2PNetGameClientInfo gameClientInfo = LuckyP2PNet.instance.clientInfos [tmpClientId];
+								if (gameClientInfo.clientIp != infos [i]) {
+									LuckyP2PNet.instance.clientList [tmpClientId] = new IPEndPoint (IPAddress.Parse (mDataParts [0]), int.Parse (mDataParts[1]));
+									gameClientInfo.clientId = tmpClientId;
+									gameClientInfo.clientIp = infos [i];
 									gameClientInfo.userName = "#";
 								}
 								// Update Status
 								gameClientInfo.status = 0;
 							}
-							tmpClientSelfId ++;
+							tmpClientId ++;
 						}
 					}
-					for (int giLI = 0; giLI < LuckyP2PNet.instance.clientInfos.Count; giLI ++) {
-						if (giLI >= tmpClientSelfId) {
-							LuckyP2PNet.instance.clientInfos [giLI].status = -10;
+					for (int i = 0; i < LuckyP2PNet.instance.clientInfos.Count; i ++) {
+						if (i >= tmpClientId) {
+							LuckyP2PNet.instance.clientInfos [i].status = -10;
 						} else {
-							LuckyP2PNet.instance.GameGetClientUserNameByID (giLI);
+							LuckyP2PNet.instance.GameGetClientUserNameByID (i);
 						}
 					}
 					PrivateGameUpdateInfo ();
@@ -391,12 +391,12 @@ public class PlayerP2PNet : MonoBehaviour
 					GameOverPlayerCall ();
 				} else {
 					int tLiveNow = 0;
-					for (int iGM = 0; iGM < PrivateGameClientInfoSortList.Count; iGM++) {
-						if (PrivateGameClientInfoSortList[iGM].clientId != LuckyP2PNet.instance.clientSelfId) {
-							if (PrivateGameClientInfoSortList[iGM].score < ScoreManager.instance.Score - 5) {
-								PrivateGameClientInfoSortList[iGM].status = -1;
+					for (int i = 0; i < PrivateGameClientInfoSortList.Count; i++) {
+						if (PrivateGameClientInfoSortList[i].clientId != LuckyP2PNet.instance.clientSelfId) {
+							if (PrivateGameClientInfoSortList[i].score < ScoreManager.instance.Score - 5) {
+								PrivateGameClientInfoSortList[i].status = -1;
 							}
-							if (PrivateGameClientInfoSortList[iGM].status > 0) {
+							if (PrivateGameClientInfoSortList[i].status > 0) {
 								tLiveNow ++;
 							}
 						}
@@ -509,18 +509,18 @@ public class PlayerP2PNet : MonoBehaviour
 	List<PlayerP2PNetGameClientInfo> PrivateGameClientInfoSortList = new List<PlayerP2PNetGameClientInfo>();
 	void PrivateGameUpdateInfo() {
 		PrivateGameClientInfoSortList.Clear ();
-		for (int giG = 0; giG < LuckyP2PNet.instance.clientInfos.Count; giG ++) {
-			PrivateGameClientInfoSortList.Add (LuckyP2PNet.instance.clientInfos [giG]);
+		for (int i = 0; i < LuckyP2PNet.instance.clientInfos.Count; i ++) {
+			PrivateGameClientInfoSortList.Add (LuckyP2PNet.instance.clientInfos [i]);
 		}
 		PrivateGameClientInfoSortList.Sort (PrivateGameClientInfoSortCompare);
 		if (privateGameInfoText) {
 			privateGameInfoText.text = string.Empty;
-			for (int giG = 0; giG < PrivateGameClientInfoSortList.Count; giG ++) {
-				if (PrivateGameClientInfoSortList [giG].status < -9) {
+			for (int i = 0; i < PrivateGameClientInfoSortList.Count; i ++) {
+				if (PrivateGameClientInfoSortList [i].status < -9) {
 					continue;
 				}
-				string tTextNow = PrivateGameClientInfoSortList [giG].getUserName () + " (" + PrivateGameClientInfoSortList[giG].score.ToString() + ")";
-				if (PrivateGameClientInfoSortList [giG].status < 1) {
+				string tTextNow = PrivateGameClientInfoSortList [i].getUserName () + " (" + PrivateGameClientInfoSortList[i].score.ToString() + ")";
+				if (PrivateGameClientInfoSortList [i].status < 1) {
 					tTextNow = "<size=30><color=black>" + tTextNow + "</color></size>";
 				}
 				privateGameInfoText.text += tTextNow + "\n";
@@ -542,9 +542,9 @@ public class PlayerP2PNet : MonoBehaviour
 		gameOverType = 0;
 	}
 	void PrivateGameStarting() {
-		for (int giG = 0; giG < LuckyP2PNet.instance.clientInfos.Count; giG ++) {
-			LuckyP2PNet.instance.clientInfos [giG].status = 1;
-			LuckyP2PNet.instance.clientInfos [giG].score = 0;
+		for (int i = 0; i < LuckyP2PNet.instance.clientInfos.Count; i ++) {
+			LuckyP2PNet.instance.clientInfos [i].status = 1;
+			LuckyP2PNet.instance.clientInfos [i].score = 0;
 		}
 		game2PButton.SetActive (false);
 		PrivateGameUpdateInfo ();
@@ -572,8 +572,8 @@ public class PlayerP2PNet : MonoBehaviour
 		gameWillStartTimeChecked = 0f;
 
 		LuckyP2PNet.instance.SocketSend ("000");
-		for (int iTM = 0; iTM < 3; iTM ++) {
-			DOTween.To (delegate(float mPercent) { }, 0f, 1f, 0.6f * iTM + 0.2f)
+		for (int i = 0; i < 3; i ++) {
+			DOTween.To (delegate(float mPercent) { }, 0f, 1f, 0.6f * i + 0.2f)
 				.OnComplete(() => {
 					if (gameWillStartTimeChecked == 0f) {
 						LuckyP2PNet.instance.SocketSend ("001" + string.Format (CultureInfo.InvariantCulture, "{0:F5}", Time.time), 0);
@@ -601,9 +601,9 @@ public class PlayerP2PNet : MonoBehaviour
 		PlayerController.instance.gameMode0Hash = UnityEngine.Random.Range (0, 987654321).ToString ();
 		// Prepare
 		gameWillStartTime = Time.time + 3f;
-		for (int iTM = 0; iTM < 3; iTM ++) {
-			int tStep = iTM;
-			DOTween.To (delegate(float mPercent) { }, 0f, 1f, 0.5f * iTM + 0.3f)
+		for (int i = 0; i < 3; i ++) {
+			int tStep = i;
+			DOTween.To (delegate(float mPercent) { }, 0f, 1f, 0.5f * i + 0.3f)
 				.OnComplete (() => {
 					if (tStep == 1) {
 						LuckyP2PNet.instance.GameGetRoomInfo ();
@@ -640,9 +640,9 @@ public class PlayerP2PNet : MonoBehaviour
 	}
 	bool GameOverOtherPlayerDead() {
 		bool tDead = true;
-		for (int giG = 0; giG < LuckyP2PNet.instance.clientInfos.Count; giG ++) {
-			if (giG != LuckyP2PNet.instance.clientSelfId) {
-				if (LuckyP2PNet.instance.clientInfos [giG].status > 0) {
+		for (int i = 0; i < LuckyP2PNet.instance.clientInfos.Count; i ++) {
+			if (i != LuckyP2PNet.instance.clientSelfId) {
+				if (LuckyP2PNet.instance.clientInfos [i].status > 0) {
 					tDead = false;
 					break;
 				}
