@@ -106,8 +106,8 @@ public class LuckyP2PNet : MonoBehaviour
 
 	// SEND
 	public void SocketSend (string mText) {
-		for (int giC = 0; giC < clientList.Count; giC ++) {
-			SocketSend (mText, giC);
+		for (int i = 0; i < clientList.Count; i ++) {
+			SocketSend (mText, i);
 		}
 	}
 	public void SocketSend (string mText, int mClientId) {
@@ -153,9 +153,9 @@ public class LuckyP2PNet : MonoBehaviour
 	}
 	void GameRoomPlayerUpdate () {
 		string mText = string.Empty;
-		for (int giC = 0; giC < clientInfos.Count; giC ++) {
-			if (clientInfos [giC].status > -10) {
-				mText += clientInfos [giC].getUserName () + "\n";
+		for (int i = 0; i < clientInfos.Count; i ++) {
+			if (clientInfos [i].status > -10) {
+				mText += clientInfos [i].getUserName () + "\n";
 			}
 		}
 		PlayerP2PNet.instance.privateGameCreateRoomPlayerText.text = mText;
@@ -183,9 +183,9 @@ public class LuckyP2PNet : MonoBehaviour
 	}
 	// The host tells the clients who is in the room, the receiver's own entry marked ",1".
 	public void GameGetRoomInfo () {
-		for (int giC = 0; giC < clientList.Count; giC ++) {
-			if (giC != clientSelfId) {
-				GameGetRoomInfo (giC);
+		for (int i = 0; i < clientList.Count; i ++) {
+			if (i != clientSelfId) {
+				GameGetRoomInfo (i);
 			}
 		}
 	}
@@ -195,8 +195,8 @@ public class LuckyP2PNet : MonoBehaviour
 			return;
 		}
 		string mInfo = string.Empty;
-		for (int giC = 0; giC < clientInfos.Count; giC ++) {
-			mInfo += (giC > 0 ? "|" : string.Empty) + clientInfos [giC].clientIp + (giC == mClientId ? ",1" : string.Empty);
+		for (int i = 0; i < clientInfos.Count; i ++) {
+			mInfo += (i > 0 ? "|" : string.Empty) + clientInfos [i].clientIp + (i == mClientId ? ",1" : string.Empty);
 		}
 		SocketSend ("011" + mInfo, mClientId);
 	}
@@ -229,10 +229,10 @@ public class LuckyP2PNet : MonoBehaviour
 		string[] infos = mText.Substring (5).Split ('|');
 		clientList.Clear ();
 		clientInfos.Clear ();
-		for (int giC = 0; giC < infos.Length; giC ++) {
-			GameAddClient (infos [giC]);
-			if (infos [giC] == GameSelfIp ()) {
-				clientSelfId = giC;
+		for (int i = 0; i < infos.Length; i ++) {
+			GameAddClient (infos [i]);
+			if (infos [i] == GameSelfIp ()) {
+				clientSelfId = i;
 			}
 		}
 		PlayerP2PNet.gameStatus = 10f;
